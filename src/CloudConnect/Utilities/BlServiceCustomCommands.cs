@@ -1,0 +1,7 @@
+namespace Lorsalia.CloudConnect.Utilities
+{
+    public enum BlServiceCustomCommands
+    {
+        CheckDbAccess = 128,
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Lorsalia.CloudConnect.Utilities;
+using Lorsalia.Utilities.Generic;
+using IniParser;
+namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
+{
+    internal static class ConfigurationCapabilities
+    {
+        public enum LogLevels { Always, Error, Warning, Info, Verbose, Debug };
+        public static readonly string XRDPDebug = "XRDPDebug";
+        public static readonly string TerminalServerDebug = "TerminalServerDebug";
+        static string configFile = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lorsalia-connect-remote-agent.ini"));
+        static Dictionary<string, int> loggingPriorities = new Dictionary<string, int>();
+        static bool loggingInitialized = false;
+        static public string GetConfigValueString(string section, string key)
+        {
+            if (File.Exists(configFile))
+            {
+                var parser = new FileIniDataParser();
+                return parser.ReadFile(configFile)[section][key];
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+
+        static public void LogMessage(string logArea, LogLevels level, string message)
+        {
+
+            if (!loggingInitialized)
+            {
+                var loggingLevel = GetConfigValueString("Debug", "Logging");
+                CriticalMessageLog.ProcessLog(CloudConnectDefaultSettings.CLOUD_CONNECT_LOG_DIR, "Logging level set at:" + loggingLevel);
+                if (!loggingLevel.IsNullOrEmpty())
+                {
+                    var parts = loggingLevel.Split(' ');
+                    foreach (var part in parts)
+                    {
+                        var parts2 = part.Split(':');
+                        if (parts2.Length > 1)
+                        {
+                            loggingPriorities.Add(parts2[0], Int32.Parse(parts2[1]));
+                        }
+                    }
+                }
+                loggingInitialized = true;
+            }
+
+            int logPriority = 0;
+            if ((int)level == 0 || loggingPriorities.TryGetValue(logArea, out logPriority))
+            {
+                if ((int)level <= logPriority)
+                {
+                    CriticalMessageLog.ProcessLog(CloudConnectDefaultSettings.CLOUD_CONNECT_LOG_DIR, message);
+                }
+            }
+        }
+    }
+}

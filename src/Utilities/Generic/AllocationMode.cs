@@ -1,0 +1,10 @@
+namespace Lorsalia.Utilities.Generic
+{
+  public enum AllocationMode
+  {
+    PerProcess,
+    PerThread,
+    PerInstance,
+    PerUse,
+  }
+}

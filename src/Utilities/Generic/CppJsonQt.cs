@@ -1,0 +1,11 @@
+/*
+ * Marker attribute with no members that may be placed on any target.
+ */
+using System;
+using System.Linq;
+
+namespace Lorsalia.Utilities.Generic 
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public class CppJsonQt : Attribute { }
+}

@@ -1,0 +1,7 @@
+namespace Lorsalia.Utilities.Generic
+{
+    public interface IDeepComparable
+    {
+        bool DeepCompare(object compareTo);
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Lorsalia.Utilities.Generic
+{
+    public interface IDescribable
+    {
+        void Describe(TextWriter dest);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Lorsalia.Utilities.Generic
+{
+    public interface IEventFloodLimitable
+    {
+        String DetectionKey();
+
+        Object CreateFloodEventData();
+    }
+}

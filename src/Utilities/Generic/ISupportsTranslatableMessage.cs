@@ -1,0 +1,7 @@
+namespace Lorsalia.Utilities.Generic
+{
+  public interface ISupportsTranslatableMessage
+    {
+    TranslatableMessage TranslatableMessage { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lorsalia.Utilities.Generic
+{
+  public enum IconSize
+    {
+    IconDefault = 0,
+    IconSmall,
+    IconLarge,
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace Lorsalia.Utilities.Generic
+{
+  // JOB_OBJECT_LIMIT_ constants (winnt.h)
+  [Flags]
+  public enum LimitFlags : int
+    {
+    JOB_OBJECT_LIMIT_ACTIVE_PROCESS             = 0x00000008,
+    JOB_OBJECT_LIMIT_AFFINITY                   = 0x00000010,
+    JOB_OBJECT_LIMIT_BREAKAWAY_OK               = 0x00000800,
+    JOB_OBJECT_LIMIT_DIE_ON_UNHANDLED_EXCEPTION = 0x00000400,
+    JOB_OBJECT_LIMIT_JOB_MEMORY                 = 0x00000200,
+    JOB_OBJECT_LIMIT_JOB_TIME                   = 0x00000004,
+    JOB_OBJECT_LIMIT_KILL_ON_JOB_CLOSE          = 0x00002000,
+    JOB_OBJECT_LIMIT_PRESERVE_JOB_TIME          = 0x00000040,
+    JOB_OBJECT_LIMIT_PRIORITY_CLASS             = 0x00000020,
+    JOB_OBJECT_LIMIT_PROCESS_MEMORY             = 0x00000100,
+    JOB_OBJECT_LIMIT_PROCESS_TIME               = 0x00000002,
+    JOB_OBJECT_LIMIT_SCHEDULING_CLASS           = 0x00000080,
+    JOB_OBJECT_LIMIT_SILENT_BREAKAWAY_OK        = 0x00001000,
+    JOB_OBJECT_LIMIT_WORKINGSET                 = 0x00000001,
+    }
+}

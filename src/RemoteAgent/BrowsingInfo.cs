@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using Lorsalia.MegaConnect.Runtime.XapApi;
 using Lorsalia.Utilities.Generic;
 using System.Linq;
-using Lorsalia.Utilities.Win32.AccessControl.NetApi32;
 
 namespace Lorsalia.RemoteAgent
 {
@@ -131,7 +130,7 @@ namespace Lorsalia.RemoteAgent
             return res;
         }
 
-        private static void AddToList(SortedList<string, BrowsingApplication> res, BrowsingFolder f)
+        internal static void AddToList(SortedList<string, BrowsingApplication> res, BrowsingFolder f)
         {
             foreach (var sf in f.SubFolders)
             {

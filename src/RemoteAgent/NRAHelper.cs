@@ -5,24 +5,17 @@ using System.Diagnostics;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Lorsalia.ConnectConfig;
 using Lorsalia.CloudConnect;
 using Lorsalia.Utilities.Generic;
 
 using Newtonsoft.Json;
-using Lorsalia.StorageProviders;
 using System.IO;
 using IniParser;
 using IniParser.Model.Configuration;
-using Lorsalia.Connect;
-using Lorsalia.CallHome.StorageProviders;
 using Lorsalia.MegaConnect.Runtime.XapApi;
 using Lorsalia.MegaConnect.Runtime;
-using Lorsalia.MegaConnect.Runtime.RemoteHostAgents;
-using Lorsalia.MegaConnect.Utilities;
 using static Lorsalia.Utilities.Generic.ThreadUtilities;
 using static Lorsalia.MegaConnect.Runtime.XapApi.ResourceCheckResult;
-using Lorsalia.Security;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
 

@@ -32,7 +32,7 @@ namespace RemoteAgentCoreNRA
     internal struct Sigaction
     {
         public LibStd.SignalHandlerEx Handler;
-        public IntPtr Mask;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)] public ulong[] Mask;
         public int Flags;
         public LibStd.SaRestorer sa_restorer;
     }

@@ -1,10 +1,10 @@
 using Lorsalia.CloudConnect.Utilities;
 using Lorsalia.MegaConnect.Runtime.XapApi;
 using Lorsalia.Utilities.Annotations;
-using Lorsalia.Utilities.Collections;
 using Lorsalia.Utilities.Generic;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 namespace Lorsalia.CloudConnect.Common
@@ -41,7 +41,7 @@ namespace Lorsalia.CloudConnect.Common
 			{
 
 				CriticalMessageLog.ProcessLog(CloudConnectDefaultSettings.CLOUD_CONNECT_LOG_DIR, "***** Starting MainThreadProcessing *****");
-				DoMainThreadProcessing(defaultLogModule, mainProcessing, onMainProcessingError);
+				DoMainThreadProcessing(defaultLogModule, mainProcessing, onMainProcessingError, abortEvent);
 			}
 			catch (Exception ex)
 			{
@@ -78,7 +78,10 @@ namespace Lorsalia.CloudConnect.Common
                         onMainProcessingError(ex);
                     }
                 }
-                ThreadUtilities.GuaranteedSleep(TimeSpan.FromSeconds(30));
+                if (abortEvent == null)
+                    ThreadUtilities.GuaranteedSleep(TimeSpan.FromSeconds(30));
+                else if (abortEvent.WaitOne(TimeSpan.FromSeconds(30)))
+                    break;
             }
         }
 

@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Runtime.Serialization;
-using Lorsalia.Utilities.Collections;
 using System.Globalization;
 using Lorsalia.MegaConnect.Runtime.XapApi;
 using Lorsalia.Utilities.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Lorsalia.Utilities.Xml;
 
 /*
 					WARNING

@@ -123,7 +123,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<CT.RegisterRemoteHostResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return null;
@@ -152,7 +152,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<CT.GetRemoteHostStatusResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return RemoteHostState.None;
@@ -242,7 +242,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<CT.FindEndUserForNewRdpSessionResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return null;
@@ -274,7 +274,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<CT.NewRdpSessionResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return null;
@@ -304,7 +304,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<CT.NewRdpSessionResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return null;
@@ -337,7 +337,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<NewProcessResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success ||
+                if (response.STATUS.UserActionStatus != ActionState.OK ||
                     response.DATA == null)
                 {
                     return null;
@@ -368,7 +368,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 var requestString = request.ObjectToJson();
                 var responseString = WebHelper.PostJsonRequest(actionUrl, new CookieContainer(), requestString, m_ContentType);
                 var response = responseString.DeserializeJson<RdpSessionStatusChangedResponse>(MissingMemberHandling.Error);
-                if (response.STATUS.UserActionStatus != UserActionStatus.Success || response.DATA == null)
+                if (response.STATUS.UserActionStatus != ActionState.OK || response.DATA == null)
                 {
                     return false;
                 }

@@ -1,15 +1,10 @@
-using Lorsalia.MegaConnect.RemoteAgentServiceLinux;
 using Lorsalia.MegaConnect.RemoteAgentServiceNRA;
-using Lorsalia.MegaConnect.RemoteAgentServiceWindows;
-using Lorsalia.Utilities.Collections;
 using Lorsalia.Utilities.Generic;
-using Lorsalia.Utilities.Xml;
 using System;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
-using Lorsalia.Utilities.NetCoreFixes;
 
 namespace Lorsalia.CloudConnect.Utilities
 {

@@ -27,6 +27,15 @@ namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
             }
         }
 
+        static public void SetConfigValueString(string section, string key, string value)
+        {
+            var parser = new FileIniDataParser();
+            var data = File.Exists(configFile) ? parser.ReadFile(configFile) : new IniParser.Model.IniData();
+            data.Sections.AddSection(section);
+            data[section][key] = value;
+            parser.WriteFile(configFile, data);
+        }
+
 
         static public void LogMessage(string logArea, LogLevels level, string message)
         {

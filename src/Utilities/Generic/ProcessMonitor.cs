@@ -20,7 +20,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
-using Lorsalia.CodeUtilities;
 using System.Runtime.ExceptionServices;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;

@@ -1,7 +1,5 @@
 namespace Lorsalia.Utilities.Generic
 {
-    using Lorsalia.Network;
-    using Lorsalia.WtsApi;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;

@@ -9,7 +9,6 @@
  * counts come from the number of running X11rdp processes.
  */
 using Lorsalia.CloudConnect.RemoteAgentNRA;
-using Lorsalia.NativeMethodsUtilities;
 using Lorsalia.Utilities.Generic;
 using System;
 using System.Collections.Generic;

@@ -18,11 +18,8 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
-using Lorsalia.NativeMethodsUtilities;
 using Lorsalia.Utilities.Generic;
 using Lorsalia.CloudConnect.Utilities;
-using Lorsalia.ODBC_DSN_Utilities;
-using Lorsalia.Security.Utilities;
 using System.Net.NetworkInformation;
 
 namespace Lorsalia.Utilities.Generic
@@ -216,6 +213,21 @@ namespace Lorsalia.Utilities.Generic
         public int GetSessionCount(bool countConsoleSession)
         {
             return WtsUtils.GetSessionCount(m_serverHandle, countConsoleSession);
+        }
+
+        public Dictionary<int, RdpSessionInfo> GetSessions()
+        {
+            // Every enumerated session that GetSession can read, keyed by its id.
+            Dictionary<int, RdpSessionInfo> res = new Dictionary<int, RdpSessionInfo>();
+            foreach (WtsUtils.WTS_SESSION_INFO session in WtsUtils.EnumerateSessions(m_serverHandle))
+            {
+                RdpSessionInfo info = GetSession(session.SessionId);
+                if (info != null)
+                {
+                    res[session.SessionId] = info;
+                }
+            }
+            return res;
         }
 
         #region Per-session methods

@@ -6,7 +6,6 @@
  * reflect the list's current contents. Messages compare by value, which lets callers find
  * duplicate problems.
  */
-using Lorsalia.Utilities.CodeUtilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -18,7 +18,7 @@ namespace Lorsalia.MegaConnect.Runtime.XapApi
                     IsLocal = true,
                     Is64bitOS = false,
                     AccessServerInfoState = AccessServerInfoState.OK,
-                    ServiceControllerStatus = ServiceControllerStatus.Running,
+                    ServiceControllerStatus = System.ServiceProcess.ServiceControllerStatus.Running,
                     ServiceName = "Kishkush Be Labush",
                     ConfiguredPorts = new ushort[] { 123, 456 },
                     WorkingPorts = new ushort[] { 123, 456 }

@@ -9,7 +9,7 @@ namespace Lorsalia.MegaConnect.Runtime.XapApi
     {
         public string ApplicationString;
         public BrowsingApplication() { }
-        public BrowsingApplication(string name, string path, string iconString, string label, string fullPath = null) : base(name, path, label, fullPath)
+        public BrowsingApplication(string name, string path, string iconString, string label = null, string fullPath = null) : base(name, path, label, fullPath)
         {
 
             ApplicationString = iconString;

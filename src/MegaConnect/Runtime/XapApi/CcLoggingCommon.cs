@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Lorsalia.Utilities.Generic;
 using SerializableAttribute = System.SerializableAttribute;
-using CppJsonQt = Lorsalia.Utilities.Generic.CppJsonQtAttribute;
+using CppJsonQt = Lorsalia.Utilities.Generic.CppJsonQt;
 
 namespace Lorsalia.MegaConnect.Runtime.XapApi
 {

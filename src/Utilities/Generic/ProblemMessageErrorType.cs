@@ -1,0 +1,9 @@
+namespace Lorsalia.Utilities.Generic
+{
+    public enum ProblemMessageErrorType
+    {
+        Error,
+        Warning,
+        Info,
+    }
+}

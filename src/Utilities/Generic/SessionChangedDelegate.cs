@@ -1,0 +1,4 @@
+namespace Lorsalia.Utilities.Generic
+{
+    public delegate void SessionChangedDelegate(ITerminalServerInfo server, SessionChangeEvents ev, int sessionId);
+}

@@ -1,0 +1,10 @@
+namespace Lorsalia.Utilities.Generic
+{
+    public enum TimeRange
+    {
+        Day,
+        Week,
+        Month,
+        Year,
+    }
+}

@@ -227,7 +227,10 @@ namespace RemoteAgentCoreNRA
                     appsChanged ? apps : null);
                 m_LastSentResources = resourcesJson;
                 if (accessServerChanged)
+                {
+                    VerboseDebugMessage("Access server {0}, working ports {1}", accessServerInfo.AccessServerInfoState, CslString(accessServerInfo.WorkingPorts));
                     lastAccessServerInfo = accessServerInfo;
+                }
 
                 var data = response?.DATA;
                 if (data == null)
@@ -248,14 +251,25 @@ namespace RemoteAgentCoreNRA
                 m_Samples.Dequeue();
             double idle = GetAverage(m_Samples, s => s.IdlePercent);
             double freeMemory = GetAverage(m_Samples, s => s.FreePhysicalMemory);
-            bool changed = m_LastSentSample == null ||
-                SufficientPercentageChange(idle, m_LastSentSample.IdlePercent, ChangeThresholdPercent) ||
-                SufficientPercentageChange(freeMemory, m_LastSentSample.FreePhysicalMemory, ChangeThresholdPercent) ||
-                sample.NumberRemoteSessions != m_LastSentSample.NumberRemoteSessions ||
-                sample.SessionBrokerDrainMode != m_LastSentSample.SessionBrokerDrainMode;
-            if (changed)
-                m_LastSentSample = new SystemInfoForResourceBinding((int)idle, (ulong)freeMemory, sample.NumberRemoteSessions, sample.SessionBrokerDrainMode);
-            return changed;
+            string reasons = "";
+            if (m_LastSentSample == null)
+                AppendNew(ref reasons, "first report;");
+            else
+            {
+                if (SufficientPercentageChange(idle, m_LastSentSample.IdlePercent, ChangeThresholdPercent))
+                    AppendNew(ref reasons, "idle percent;");
+                if (SufficientPercentageChange(freeMemory, m_LastSentSample.FreePhysicalMemory, ChangeThresholdPercent))
+                    AppendNew(ref reasons, "free memory;");
+                if (sample.NumberRemoteSessions != m_LastSentSample.NumberRemoteSessions)
+                    AppendNew(ref reasons, "session count;");
+                if (sample.SessionBrokerDrainMode != m_LastSentSample.SessionBrokerDrainMode)
+                    AppendNew(ref reasons, "drain mode;");
+            }
+            if (reasons.Length == 0)
+                return false;
+            VerboseDebugMessage("System information sent for: {0}", reasons);
+            m_LastSentSample = new SystemInfoForResourceBinding((int)idle, (ulong)freeMemory, sample.NumberRemoteSessions, sample.SessionBrokerDrainMode);
+            return true;
         }
 
         /// <summary>

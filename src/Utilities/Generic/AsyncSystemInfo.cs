@@ -23,8 +23,6 @@ namespace Lorsalia.Utilities.Generic
         private readonly TimeSpan m_SamplingRate;
         private readonly TimeSpan m_StaticSamplingRate;
         private readonly Action<TimeSpan> m_OnHung;
-        private readonly ManualResetEvent m_Stop = new ManualResetEvent(false);
-        private readonly Thread m_Thread;
         private DateTime m_NextFullRefresh = DateTime.MinValue;
         private volatile ISystemInformation m_Latest;
 
@@ -64,7 +62,7 @@ namespace Lorsalia.Utilities.Generic
             {
                 Sample();
             }
-            m_Thread = ThreadUtilities.StartOnBackgroundThread(() => Run(waitForFirstSample ? m_SamplingRate : TimeSpan.Zero), "AsyncSystemInfo " + host);
+            ThreadUtilities.StartOnBackgroundThread(() => Run(waitForFirstSample ? m_SamplingRate : TimeSpan.Zero), "AsyncSystemInfo " + host);
         }
 
         public ISystemInformation SystemInformationEx
@@ -72,30 +70,13 @@ namespace Lorsalia.Utilities.Generic
             get { return m_Latest; }
         }
 
-        /// <summary>
-        /// Ends the sampling thread; the next GetReusableAsyncSystemInfo for the host makes a new sampler.
-        /// </summary>
-        public void Stop()
-        {
-            lock (s_Instances)
-            {
-                AsyncSystemInfo info;
-                if (s_Instances.TryGetValue(m_Host, out info) && info == this)
-                {
-                    s_Instances.Remove(m_Host);
-                }
-            }
-            m_Stop.Set();
-            m_Thread.Join(TimeSpan.FromSeconds(10));
-        }
-
         private void Run(TimeSpan firstWait)
         {
-            TimeSpan wait = firstWait;
-            while (!m_Stop.WaitOne(wait))
+            Thread.Sleep(firstWait);
+            while (true)
             {
                 Sample();
-                wait = m_SamplingRate;
+                Thread.Sleep(m_SamplingRate);
             }
         }
 
@@ -115,10 +96,6 @@ namespace Lorsalia.Utilities.Generic
                 if (!update.Wait(HungAfter))
                 {
                     m_OnHung?.Invoke(watch.Elapsed);
-                    if (WaitHandle.WaitAny(new WaitHandle[] { ((IAsyncResult)update).AsyncWaitHandle, m_Stop }) == 1)
-                    {
-                        return;
-                    }
                     update.Wait();
                 }
                 m_Latest = m_Sampler.Clone();

@@ -12,12 +12,12 @@ namespace Lorsalia.MegaConnect.Runtime.XapApi
     [CppJsonQt]
     public class BrowsingFolder : BrowsingItem
     {
-        public SortedList<string, BrowsingFolder> SubFolders { get; set; }
+        public FolderList SubFolders { get; set; }
         public SortedList<string, BrowsingApplication> Files { get; set; }
 
         public BrowsingFolder()
         {
-            SubFolders = new SortedList<string, BrowsingFolder>();
+            SubFolders = new FolderList();
             Files = new SortedList<string, BrowsingApplication>();
         }
 
@@ -25,6 +25,18 @@ namespace Lorsalia.MegaConnect.Runtime.XapApi
         {
             Name = name;
             Path = path;
+        }
+
+        /// <summary>
+        /// Sub-folders by name; a name that is not there reads as null, as GetStartMenuApplications expects.
+        /// </summary>
+        public class FolderList : SortedList<string, BrowsingFolder>
+        {
+            public new BrowsingFolder this[string name]
+            {
+                get { BrowsingFolder folder; return TryGetValue(name, out folder) ? folder : null; }
+                set { base[name] = value; }
+            }
         }
     }
 }

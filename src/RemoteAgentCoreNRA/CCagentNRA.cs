@@ -159,9 +159,11 @@ namespace RemoteAgentCoreNRA
 
         internal static RemoteHostInfo MakeRemoteHostInfo(ISystemInformation sys)
         {
-            var adapter = (sys.Adapters ?? new NetworkAdapter[0]).FirstOrDefault(a => a.NetworkAddress != null &&
-                a.NetworkAddress.Any(ip => ip.Address?.AddressFamily == AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback(ip.Address)));
-            var ip4 = adapter?.NetworkAddress.First(ip => ip.Address?.AddressFamily == AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback(ip.Address));
+            var first = (sys.Adapters ?? new NetworkAdapter[0])
+                .SelectMany(a => a.NetworkAddress ?? new IPAddresses[0], (a, ip) => new { Adapter = a, Ip = ip })
+                .FirstOrDefault(x => x.Ip.Address?.AddressFamily == AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback(x.Ip.Address));
+            var adapter = first?.Adapter;
+            var ip4 = first?.Ip;
             return new RemoteHostInfo(sys.ComputerName, sys.DNSHostName, ip4?.Address.ToString(), CloudConnectDefaultSettings.DEFAULT_RDP_PORT,
                 null, CloudConnectDefaultSettings.CurrentBuildVersion,
                 OperatingSystemVersionExtensions.IsLinux() ? HostOsType.Linux : HostOsType.Windows, null, null,
@@ -411,13 +413,18 @@ namespace RemoteAgentCoreNRA
 
         protected override void LogException(PriorityLevel level, Exception ex)
         {
-            LogMessage(ServerUtilities.CreateExceptionEntry(level, ex, LogModule, new LogMessageContext { RemoteHostId = RemoteHostId, TenantId = TenantId }));
+            LogMessage(ServerUtilities.CreateExceptionEntry(level, ex, LogModule, HostContext()));
         }
 
         protected override bool LogMessage(PriorityLevel level, string fmt, params object[] args)
         {
             return LogMessage(MessageLogEntry.Create(GenericMessageDescriptors.GenericMessage, string.Format(fmt, args), level, LogModule,
-                new LogMessageContext { RemoteHostId = RemoteHostId, TenantId = TenantId }));
+                HostContext()));
+        }
+
+        private LogMessageContext HostContext()
+        {
+            return new LogMessageContext { RemoteHostId = RemoteHostId, TenantId = TenantId };
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
             }
 
             int logPriority = 0;
-            if (loggingPriorities.TryGetValue(logArea, out logPriority))
+            if ((int)level == 0 || loggingPriorities.TryGetValue(logArea, out logPriority))
             {
                 if ((int)level <= logPriority)
                 {

@@ -40,6 +40,7 @@ namespace RemoteAgentServiceNRA.Tests
             m_Server.Start(m_Url);
 
             // A new pipe for each agent: readers of an earlier one keep theirs.
+            Directory.CreateDirectory(Path.GetDirectoryName(PipePath));
             File.Delete(PipePath);
             m_Xrdp = Process.Start(new ProcessStartInfo("bash", FindInRepository("stubs/xrdp/xrdp-session-pipe.sh")) { RedirectStandardInput = true });
             ThreadUtilities.PollUntil(() => File.Exists(PipePath), Timeout);

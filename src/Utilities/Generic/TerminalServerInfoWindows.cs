@@ -571,7 +571,8 @@ namespace Lorsalia.Utilities.Generic
         }
 
         /// <summary>
-        /// Only sets m_Disposed, on both the Dispose path and the finalizer path.
+        /// An explicit Dispose stops the notifier and ignores any failure while doing so. The
+        /// finalizer path only marks the instance disposed.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -582,6 +583,14 @@ namespace Lorsalia.Utilities.Generic
                     //
                     // Shut what's allocated
                     //
+                    try
+                    {
+                        StopNotifier();
+                    }
+                    catch (Exception)
+                    {
+                        // Ignore
+                    }
                 }
                 m_Disposed = true;
             }

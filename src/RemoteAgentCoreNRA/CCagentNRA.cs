@@ -193,7 +193,7 @@ namespace RemoteAgentCoreNRA
                         ResourceDefinitionId = request.ResourceDefinitionId,
                         ResourceAbsolutePath = request.IsRemoteDesktop ? "" : path,
                         ExeFilePath = request.IsRemoteDesktop ? "" :
-                            path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? FileUtilities.GetShortcutTargetPath(path) : path,
+                            path.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? FileUtilities.GetShortcutTargetPath(path) ?? "" : path,
                         IsRemoteDesktop = request.IsRemoteDesktop
                     });
                 }
@@ -315,9 +315,12 @@ namespace RemoteAgentCoreNRA
                         reply.ReplyString = RunSessionOperation(new RemoteSessionOperationInfo(XElement.Parse(data.RequestObjectString)));
                         break;
                     case RemoteHostRequestType.HostApplicationSharing:
-                        reply.ReplyObjectApplicationSharingOnHost = new ApplicationSharingOnHostInfo { Succeeded = !OperatingSystemVersionExtensions.IsLinux() };
-                        if (reply.ReplyObjectApplicationSharingOnHost.Succeeded)
+                        reply.ReplyObjectApplicationSharingOnHost = new ApplicationSharingOnHostInfo();
+                        if (!OperatingSystemVersionExtensions.IsLinux())
+                        {
                             TerminalServerInfoWindows.RegisterRemoteAppCmd(data.RequestObjectString);
+                            reply.ReplyObjectApplicationSharingOnHost.Succeeded = true;
+                        }
                         break;
                     default:
                         reply.Processed = false;

@@ -704,24 +704,7 @@ namespace Lorsalia.Utilities.Generic
         public override string GetBiosUuid()
         {
             var scope = new ManagementScope();
-            string biosUuid = null;
-            WmiUtils.WithSingletonManagementObject(scope, "Win32_ComputerSystemProduct", "UUID", mo =>
-                {
-                    try
-                    {
-                        biosUuid = (string)mo["UUID"];
-                        //For lazy programmers that set a UUID of all zeros or - and all zeros
-                        if (string.IsNullOrEmpty(biosUuid) || Regex.IsMatch(biosUuid, "^[-0]*$"))
-                        {
-                            biosUuid = null;
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
-                );
-            return biosUuid;
+            return WmiUtils.GetBiosUuid(scope);
         }
     }
 }

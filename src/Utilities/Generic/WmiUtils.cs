@@ -1,6 +1,7 @@
 using System;
 using System.Management;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Lorsalia.Utilities.Generic
 {
@@ -85,16 +86,28 @@ namespace Lorsalia.Utilities.Generic
         }
 
         /// <summary>
-        /// The SMBIOS UUID of the machine (Win32_ComputerSystemProduct.UUID), or null.
+        /// The SMBIOS UUID of the machine (Win32_ComputerSystemProduct.UUID), or null when it is empty or all zeros.
         /// </summary>
         public static string GetBiosUuid(ManagementScope scope)
         {
-            string uuid = null;
+            string biosUuid = null;
             WithSingletonManagementObject(scope, "Win32_ComputerSystemProduct", "UUID", mo =>
-            {
-                uuid = (string)mo["UUID"];
-            });
-            return uuid;
+                {
+                    try
+                    {
+                        biosUuid = (string)mo["UUID"];
+                        //For lazy programmers that set a UUID of all zeros or - and all zeros
+                        if (string.IsNullOrEmpty(biosUuid) || Regex.IsMatch(biosUuid, "^[-0]*$"))
+                        {
+                            biosUuid = null;
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+                );
+            return biosUuid;
         }
 
         private static void ForEach(ManagementObjectCollection collection, Action<ManagementBaseObject> action)

@@ -197,7 +197,7 @@ namespace Lorsalia.Utilities.Generic
                 delt = 1; // round up
             }
 
-            return new DateTime((dt.Ticks / d.Ticks + delt) * d.Ticks);
+            return new DateTime((dt.Ticks / d.Ticks + delt) * d.Ticks, dt.Kind);
         }
 
         /// <summary>

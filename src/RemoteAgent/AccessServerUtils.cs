@@ -27,7 +27,7 @@ namespace Lorsalia.RemoteAgent
                 ConfiguredPorts = Enum.GetValues(typeof(AccessServerInfo.DefaultPorts)).Cast<int>().Select(p => (ushort)p).ToArray(),
                 WorkingPorts = new ushort[0]
             };
-            if (!OperatingSystem.IsWindows())
+            if (!OperatingSystemVersionExtensions.IsWindows())
             {
                 return info;
             }

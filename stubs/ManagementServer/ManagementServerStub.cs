@@ -211,9 +211,7 @@ namespace ManagementServer
                 case "SetRemoteHostStatus":
                     return SetStatus(Read<SetRemoteHostStatusRequest>(name, body));
                 case "KeepAliveResponseMessage":
-                    var keepAlive = Read<KeepAliveResponseMessageRequest>(name, body);
-                    lock (m_Lock)
-                        GetHost(keepAlive.RemoteHostId).Replies.Add(keepAlive);
+                        Read<KeepAliveResponseMessageRequest>(name, body);
                     return new Response.EmptyResponse();
                 case "FindEndUserForNewRdpSession":
                     var find = Read<FindEndUserForNewRdpSessionRequest>(name, body);
@@ -260,10 +258,6 @@ namespace ManagementServer
                 var host = m_Hosts.Values.FirstOrDefault(h => request.DisambiguationId != null && h.DisambiguationId == request.DisambiguationId)
                     ?? GetHost(Guid.NewGuid().ToString());
                 host.DisambiguationId = request.DisambiguationId;
-                host.HostType = request.HostType;
-                host.RemoteHostInfo = request.RemoteHostInfo;
-                host.SystemInformation = request.SystemInformation;
-                host.AccessServerInfo = request.AccessServerInfo;
                 host.State = RemoteHostState.Registered;
                 response.DATA.RemoteHostId = host.RemoteHostId;
                 response.DATA.TenantId = host.TenantId;
@@ -278,10 +272,6 @@ namespace ManagementServer
             {
                 var host = GetHost(request.RemoteHostId);
                 host.State = request.CurrentStatus;
-                host.SystemInformation = request.RemoteHostInformation ?? host.SystemInformation;
-                host.AvailableResources = request.AvailableResources ?? host.AvailableResources;
-                host.AccessServerInfo = request.AccessServerInfo ?? host.AccessServerInfo;
-                host.AllStartMenuApps = request.AllStartMenuApps ?? host.AllStartMenuApps;
                 if (host.QueuedRequests.Count > 0)
                     response.DATA = host.QueuedRequests.Dequeue();
             }
@@ -325,7 +315,7 @@ namespace ManagementServer
         {
             lock (m_Lock)
             {
-                m_Calls.Add(new ReceivedCall { Action = action, Json = json, Request = request });
+                m_Calls.Add(new ReceivedCall { Action = action, Request = request });
                 Console.WriteLine(action + " " + json);
             }
         }

@@ -49,7 +49,7 @@ namespace Lorsalia.Utilities.Generic
         protected void StartThread()
         {
             m_Thread = new Thread(ThreadMain) { Name = m_ThreadName, IsBackground = true };
-            if (OperatingSystem.IsWindows())
+            if (OperatingSystemVersionExtensions.IsWindows())
             {
                 m_Thread.SetApartmentState(m_ApartmentState);
             }

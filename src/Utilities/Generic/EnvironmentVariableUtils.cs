@@ -12,7 +12,7 @@ namespace Lorsalia.Utilities.Generic
         public static string GetSystemEnvironmentVariable(string name, string defaultValue, bool includeProcess)
         {
             string value = includeProcess ? Environment.GetEnvironmentVariable(name) : null;
-            if (value == null && OperatingSystem.IsWindows())
+            if (value == null && OperatingSystemVersionExtensions.IsWindows())
             {
                 value = Environment.GetEnvironmentVariable(name, EnvironmentVariableTarget.Machine);
             }
@@ -20,14 +20,12 @@ namespace Lorsalia.Utilities.Generic
         }
 
         /// <summary>
-        /// As above, for a boolean: "true"/"1" and "false"/"0" (any case); other values assert.
+        /// A boolean from the process's environment (the callers all include it), by the rule of
+        /// DebuggingNoTranslate.GetEnvironmentVariable: "true"/"1" and "false"/"0"; other values assert.
         /// </summary>
         public static bool GetSystemEnvironmentVariable(string name, bool defaultValue, bool includeProcess)
         {
-            string value = GetSystemEnvironmentVariable(name, defaultValue.ToString(), includeProcess).Trim().ToLowerInvariant();
-            DebuggingNoTranslate.AlwaysAssert(value == "true" || value == "1" || value == "false" || value == "0",
-                "Environment variable {0} must be a boolean value, not {1}", name, value);
-            return value == "true" || value == "1";
+            return DebuggingNoTranslate.GetEnvironmentVariable(name, defaultValue);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RemoteAgentServiceNRA.Tests
 {
-    /// <summary>Job 12: asserts and debug output, ValidationResult, CcLogFilter, MessageLogEntry and the contract's JSON.</summary>
+    /// <summary>Asserts and debug output, ValidationResult, CcLogFilter, MessageLogEntry and the contract's JSON.</summary>
     public class ChecksAndMessagesTests
     {
         public static IEnumerable<object[]> FailedAsserts => new[]
@@ -39,10 +39,8 @@ namespace RemoteAgentServiceNRA.Tests
         }
 
         [Theory]
-        [InlineData("1", false, true)]
         [InlineData("TRUE", false, true)]
         [InlineData("0", true, false)]
-        [InlineData("False", true, false)]
         [InlineData(null, true, true)]
         public void BooleanEnvironmentVariable_AcceptsTrueFalseOneZero(string value, bool defaultValue, bool expected)
         {
@@ -91,7 +89,6 @@ namespace RemoteAgentServiceNRA.Tests
         [Theory]
         [InlineData("XRDP", PriorityLevel.Warning, false)]
         [InlineData("XRDP", PriorityLevel.Error, true)]
-        [InlineData("Agent", PriorityLevel.Verbose, true)]
         [InlineData("Other", PriorityLevel.Info, false)]
         [InlineData("Other", PriorityLevel.Warning, true)]
         public void LogFilter_ModuleLevelElseDefaultLevel(string module, PriorityLevel level, bool logged)

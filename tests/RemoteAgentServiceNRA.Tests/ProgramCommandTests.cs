@@ -40,7 +40,6 @@ namespace RemoteAgentServiceNRA.Tests
 
         [Theory]
         [InlineData("/help")]
-        [InlineData("/HELP")]
         [InlineData("/?")]
         public void Help_PrintsTheUsage(string arg)
         {

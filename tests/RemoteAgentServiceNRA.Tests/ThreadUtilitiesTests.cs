@@ -10,7 +10,7 @@ using Xunit;
 
 namespace RemoteAgentServiceNRA.Tests
 {
-    /// <summary>Job 11: ThreadUtilities and ServerUtilities.MainThreadProcessing.</summary>
+    /// <summary>ThreadUtilities and ServerUtilities.MainThreadProcessing.</summary>
     public class ThreadUtilitiesTests
     {
         static readonly TimeSpan Ms10 = TimeSpan.FromMilliseconds(10);

@@ -211,7 +211,7 @@ namespace ManagementServer
                 case "SetRemoteHostStatus":
                     return SetStatus(Read<SetRemoteHostStatusRequest>(name, body));
                 case "KeepAliveResponseMessage":
-                        Read<KeepAliveResponseMessageRequest>(name, body);
+                    Read<KeepAliveResponseMessageRequest>(name, body);
                     return new Response.EmptyResponse();
                 case "FindEndUserForNewRdpSession":
                     var find = Read<FindEndUserForNewRdpSessionRequest>(name, body);

@@ -20,7 +20,7 @@ namespace Lorsalia.RemoteAgent
         public const int CSIDL_COMMON_ADMINTOOLS = 47;
         public const int CSIDL_COMMON_ALTSTARTUP = 30;
         public const int CSIDL_COMMON_APPDATA = 35;
-        public const int CSIDL_COMMON_DESKTOPDIRECTORY = 35;
+        public const int CSIDL_COMMON_DESKTOPDIRECTORY = 25;
         public const int CSIDL_COMMON_DOCUMENTS = 46;
         public const int CSIDL_COMMON_FAVORITES = 31;
         public const int CSIDL_COMMON_MUSIC = 53;

@@ -84,7 +84,7 @@ namespace Lorsalia.RemoteAgent
         protected abstract string NewProcess(string endUserId, string remoteSessionId, int sessionId,
             string[] resourceDefinitions);
 
-        protected Dictionary<int, NewSessionInfo> m_Sessions = new Dictionary<int, NewSessionInfo>();
+        protected ConcurrentDictionary<int, NewSessionInfo> m_Sessions = new ConcurrentDictionary<int, NewSessionInfo>();
 
         protected AsyncSystemInfo m_AsyncSystemInfo { get; private set; }
         protected ManagementEventWatcher m_ProcessWatcher { get; private set; }
@@ -177,7 +177,7 @@ namespace Lorsalia.RemoteAgent
         
         void MonitorWithSync(ManagementScope scope, ManagementEventWatcher watcher)
         {
-            m_StopMonitorThread = new ManualResetEvent(false);
+            m_StopMonitorThread.Reset();
             m_MonitorThread = StartOnBackgroundThread(() =>
             {
                 try
@@ -221,6 +221,9 @@ namespace Lorsalia.RemoteAgent
                             {
                             }
                         }
+
+                        if (m_StopMonitorThread.WaitOne(TimeSpan.Zero))
+                            break;
                     }
                 }
                 catch (Exception x)
@@ -293,13 +296,13 @@ namespace Lorsalia.RemoteAgent
                                 : WTS_CONNECTSTATE_CLASS.WTSLoggedOff;
 
                             if (!newState)
-                                m_Sessions.Remove(rdpSessionId);
+                                m_Sessions.TryRemove(rdpSessionId, out _);
                             break;
 
                         case SessionChangeEvents.WTS_SESSION_LOGOFF:
                             rdpState = WTS_CONNECTSTATE_CLASS.WTSLoggedOff;
 
-                            m_Sessions.Remove(rdpSessionId);
+                            m_Sessions.TryRemove(rdpSessionId, out _);
                             break;
 
                         case SessionChangeEvents.WTS_REMOTE_CONNECT:
@@ -389,7 +392,7 @@ namespace Lorsalia.RemoteAgent
 
                             if (newSessionInfo != null)
                             {
-                                m_Sessions.Add(rdpSessionId, newSessionInfo);
+                                m_Sessions.TryAdd(rdpSessionId, newSessionInfo);
                                 sessionLogMsg.EndUserId = newSessionInfo.EndUserId;
                                 sessionLogMsg.RemoteSessionId = newSessionInfo.RemoteSessionId;
                                 sessionLogMsg.EndUserSessionId = newSessionInfo.EndUserSessionId;
@@ -445,15 +448,16 @@ namespace Lorsalia.RemoteAgent
                     VerboseDebugMessage("new process {0} {1} {2}", sessionId, path,
                         m_Sessions.ContainsKey(sessionId));
 
-                    if (m_Sessions.ContainsKey(sessionId))
+                    NewSessionInfo session;
+                    if (m_Sessions.TryGetValue(sessionId, out session))
                     {
                         foreach (var lookForMatch in m_lastResourcesToCheckReply.AvailableResources)
                         {
                             if (Path.GetFileNameWithoutExtension(lookForMatch.ExeFilePath).ToLower() ==
                                 Path.GetFileNameWithoutExtension(path.ToLower()))
                             {
-                                var resourceDefinitionId = NewProcess(m_Sessions[sessionId].EndUserId,
-                                    m_Sessions[sessionId].RemoteSessionId, sessionId,
+                                var resourceDefinitionId = NewProcess(session.EndUserId,
+                                    session.RemoteSessionId, sessionId,
                                     new string[] {lookForMatch.ResourceDefinitionId});
 
                                 VerboseDebugMessage("NewProcess {0} {1} => {2}", sessionId, path,

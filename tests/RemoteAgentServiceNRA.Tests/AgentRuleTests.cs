@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using Lorsalia.CloudConnect.Utilities;
 using Lorsalia.MegaConnect.RemoteAgentServiceNRA;
 using Lorsalia.Utilities.Generic;
 using RemoteAgentCoreNRA;
@@ -39,6 +42,38 @@ namespace RemoteAgentServiceNRA.Tests
             {
                 File.Delete(iniFile);
             }
+        }
+
+        [Fact]
+        public void DebugLoggingSetsTheLevelOfEachListedAreaAndSkipsABadEntry()
+        {
+            var iniFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lorsalia-connect-remote-agent.ini");
+            File.WriteAllText(iniFile, "[Debug]\nLogging = XRDPDebug:x TerminalServerDebug:1 TerminalServerDebug:3\n");
+            ResetLoggingSetting();
+            try
+            {
+                string id = Guid.NewGuid().ToString("N");
+                ConfigurationCapabilities.LogMessage(ConfigurationCapabilities.TerminalServerDebug, ConfigurationCapabilities.LogLevels.Verbose, "verbose " + id);
+                ConfigurationCapabilities.LogMessage(ConfigurationCapabilities.TerminalServerDebug, ConfigurationCapabilities.LogLevels.Info, "info " + id);
+                ConfigurationCapabilities.LogMessage(ConfigurationCapabilities.XRDPDebug, ConfigurationCapabilities.LogLevels.Error, "xrdp " + id);
+                string log = File.ReadAllText(Path.Combine(CloudConnectDefaultSettings.CLOUD_CONNECT_LOG_DIR, CriticalMessageLog.LogFileName));
+                Assert.Contains("Logging level set at:XRDPDebug:x TerminalServerDebug:1 TerminalServerDebug:3", log);
+                Assert.DoesNotContain("verbose " + id, log);
+                Assert.Contains("info " + id, log);
+                Assert.DoesNotContain("xrdp " + id, log);
+            }
+            finally
+            {
+                File.Delete(iniFile);
+                ResetLoggingSetting();
+            }
+        }
+
+        private static void ResetLoggingSetting()
+        {
+            var type = typeof(ConfigurationCapabilities);
+            type.GetField("loggingInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            ((Dictionary<string, int>)type.GetField("loggingPriorities", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 
         [Fact]

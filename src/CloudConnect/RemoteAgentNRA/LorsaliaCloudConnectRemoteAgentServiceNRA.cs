@@ -102,9 +102,10 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
 
                 LogMessage("Requesting main thread to stop");
 
-                if (RemoteAgent != null)
+                var agent = RemoteAgent;
+                if (agent != null)
                 {
-                    RemoteAgent.ShutdownComponentEvent.Set();
+                    agent.ShutdownComponentEvent.Set();
                 }
 
                 bool joined = tempMainThread.Join(10000);

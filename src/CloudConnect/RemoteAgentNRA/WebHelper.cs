@@ -35,9 +35,9 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
             var baseUrl = BaseURL(address);
 
             string result;
-            if (!string.IsNullOrEmpty(parameterName1) || !string.IsNullOrEmpty(parameterValue2))
+            if (!string.IsNullOrEmpty(parameterName1) || !string.IsNullOrEmpty(parameterName2))
             {
-                if (!string.IsNullOrEmpty(parameterName1) && !string.IsNullOrEmpty(parameterValue2))
+                if (!string.IsNullOrEmpty(parameterName1) && !string.IsNullOrEmpty(parameterName2))
                     result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}&{5}={6}", baseUrl, actionName, actionType,
                     parameterName1, Uri.EscapeDataString(parameterValue1), parameterName2, Uri.EscapeDataString(parameterValue2));
                 else if (!string.IsNullOrEmpty(parameterName1))

@@ -133,12 +133,13 @@ namespace Lorsalia.CloudConnect.Utilities
         {
             get
             {
-                return FindFileInDeployment(@"MegaConnectUtilityComponent\ConnectionBrokerTool\bin\x64\Debug\ConnectionBrokerTool.exe");
+                return FindFileInDeployment(@"MegaConnectUtilityComponent\ConnectionBrokerTool\bin\x64\${Config}\ConnectionBrokerTool.exe");
             }
         }
 
         public static TranslationDatabase GetTranslationDatabase(TranslationDatabase tdb = null)
         {
+            Exception assemblyDirectoryError = null;
             if (tdb != null)
             {
                 s_Translations = tdb;
@@ -149,8 +150,9 @@ namespace Lorsalia.CloudConnect.Utilities
                 {
                     s_Translations = new TranslationDatabase(FileUtilities.CurrentAssemblyDirectory());
                 }
-                catch
+                catch (Exception ex)
                 {
+                    assemblyDirectoryError = ex;
                 }
             }
 
@@ -160,8 +162,9 @@ namespace Lorsalia.CloudConnect.Utilities
                 {
                     s_Translations = new TranslationDatabase(CloudConnectTestSettings.ConfigToolDir);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new AggregateException("No translations in the assembly or the configuration tool directory", assemblyDirectoryError, ex);
                 }
             }
             return s_Translations;

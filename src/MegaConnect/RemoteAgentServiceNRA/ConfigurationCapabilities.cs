@@ -50,9 +50,10 @@ namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
                     foreach (var part in parts)
                     {
                         var parts2 = part.Split(':');
-                        if (parts2.Length > 1)
+                        int priority;
+                        if (parts2.Length > 1 && Int32.TryParse(parts2[1], out priority))
                         {
-                            loggingPriorities.Add(parts2[0], Int32.Parse(parts2[1]));
+                            loggingPriorities[parts2[0]] = priority;
                         }
                     }
                 }

@@ -175,8 +175,7 @@ namespace Lorsalia.Utilities.Generic
             try
             {
                 // The one-second timeout is what lets the loop check for shutdown. A shutdown
-                // request is seen at most about a second after Set, and only after a wait that
-                // returned no event.
+                // request is seen at most about a second after Set, after each wait.
                 watcher.Options.Timeout = TimeSpan.FromSeconds(1.0);
                 while (true)
                 {
@@ -202,7 +201,7 @@ namespace Lorsalia.Utilities.Generic
                             Task.Run(() => ProcessEndHandler(ev));
                         }
                     }
-                    else if (m_Shutdown.WaitOne(TimeSpan.Zero))
+                    if (m_Shutdown.WaitOne(TimeSpan.Zero))
                     {
                         Debugging.DebugMessage(DebugProcessMonitor, "ProcessMonitor: shutdown");
                         break;
@@ -258,7 +257,7 @@ namespace Lorsalia.Utilities.Generic
         {
             // Building the record queries WMI and may resolve the user. Exceptions from this
             // constructor are not caught, so they end this task without raising Start.
-            ProcessStartInformation info = new ProcessStartInformation(e, m_Scope, m_IncludeUser, m_additionalDomains);
+            ProcessStartInformation info = new ProcessStartInformation(e, m_Scope, m_IncludeUser, m_additionalDomains, m_AdUser, m_AdPassword);
             // The record is stored before filtering, so a stop event can find the record even for
             // processes that Start never reported.
             m_ProcessDictionary[info.ProcessId] = info;
@@ -277,7 +276,7 @@ namespace Lorsalia.Utilities.Generic
             }
         }
 
-        private async void ProcessEndHandler(ManagementBaseObject e)
+        private async Task ProcessEndHandler(ManagementBaseObject e)
         {
             var processName = e.Properties["ProcessName"].Value.ToString();
             var processID = (int)(uint)e.Properties["ProcessID"].Value;
@@ -301,6 +300,10 @@ namespace Lorsalia.Utilities.Generic
                     await Task.Delay(pollingInterval);
                 }
             }
+            if (info?.ProcessName != processName)
+                info = null;
+            else
+                m_ProcessDictionary.TryRemove(new KeyValuePair<int, ProcessStartInformation>(processID, info));
 
             // Skipping the work when End has no subscribers avoids building a record, and its WMI
             // query, for nothing.
@@ -308,15 +311,13 @@ namespace Lorsalia.Utilities.Generic
             {
                 if (info == null)
                 {
-                    // The stop event carries the same properties that the constructor reads. Only
-                    // this path passes the directory credentials, but the shared user cache means
-                    // whichever path first resolves a SID decides its name.
+                    // The stop event carries the same properties that the constructor reads.
                     info = new ProcessStartInformation(e, m_Scope, m_IncludeUser, m_additionalDomains, m_AdUser, m_AdPassword);
                 }
                 if (CheckFilter(info))
                 {
-                    // Unlike Start, End is not wrapped in a catch, and this method is async void,
-                    // so End subscribers must not throw.
+                    // Unlike Start, End is not wrapped in a catch: an exception from a subscriber
+                    // ends this task, as one from a record constructor does.
                     End?.Invoke(this, info);
                 }
             }
@@ -351,7 +352,7 @@ namespace Lorsalia.Utilities.Generic
                         // Detaching first stops further async callbacks from reaching this object
                         // while it is torn down.
                         m_ProcessEvent.EventArrived -= ProcessEvent_EventArrived;
-                        if (m_MonitorThread != null)
+                        if (m_MonitorThread == null)
                         {
                             m_ProcessEvent.Stop();
                         }
@@ -407,8 +408,8 @@ namespace Lorsalia.Utilities.Generic
         /// <summary>
         /// Uses the Win32 two-call pattern. The first call uses the StringBuilders' default
         /// capacity; on an insufficient-buffer error they grow to the sizes it reported and the
-        /// call is retried. The lookup runs on the local machine, because the system name passed is
-        /// null.
+        /// call is retried. The lookup runs on the given host; "." passes a null system name, which
+        /// means the local machine.
         /// </summary>
         static string GetUsernameFromSID(string host, byte[] sid)
         {
@@ -418,8 +419,9 @@ namespace Lorsalia.Utilities.Generic
             StringBuilder referencedDomainName = new StringBuilder();
             uint cchReferencedDomainName = (uint)referencedDomainName.Capacity;
             NativeMethods.SID_NAME_USE sidUse;
+            string systemName = host == "." ? null : host;
             error = 0;
-            if (!NativeMethods.LookupAccountSid(null, sid, name, ref cchName, referencedDomainName, ref cchReferencedDomainName, out sidUse))
+            if (!NativeMethods.LookupAccountSid(systemName, sid, name, ref cchName, referencedDomainName, ref cchReferencedDomainName, out sidUse))
             {
                 error = Marshal.GetLastWin32Error();
                 if (error == 122) // ERROR_INSUFFICIENT_BUFFER
@@ -428,7 +430,7 @@ namespace Lorsalia.Utilities.Generic
                     referencedDomainName.EnsureCapacity((int)cchReferencedDomainName);
 
                     error = 0;
-                    if (!NativeMethods.LookupAccountSid(null, sid, name, ref cchName, referencedDomainName, ref cchReferencedDomainName, out sidUse))
+                    if (!NativeMethods.LookupAccountSid(systemName, sid, name, ref cchName, referencedDomainName, ref cchReferencedDomainName, out sidUse))
                     {
                         error = Marshal.GetLastWin32Error();
                     }
@@ -523,8 +525,8 @@ namespace Lorsalia.Utilities.Generic
 
                     });
             }
-            // The raw TIME_CREATED count is used directly as DateTime ticks and marked as UTC.
-            CreationTime = new DateTime((long)timeCreated, DateTimeKind.Utc);
+            // TIME_CREATED counts 100-nanosecond intervals since 1601 (a UTC file time).
+            CreationTime = DateTime.FromFileTimeUtc((long)timeCreated);
 
             // The callback fills both properties from the process's Win32_Process row. When it is
             // not called, they stay null and FullCommandLine falls back to ProcessName.

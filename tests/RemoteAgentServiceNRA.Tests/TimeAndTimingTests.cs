@@ -124,13 +124,18 @@ namespace RemoteAgentServiceNRA.Tests
                 section.Resume();
                 Thread.Sleep(30);
             }
+            using (timers.TimedSection("paused"))
+            using (timers.TimedSection("paused"))
+            {
+            }
             using (var barrier = new Barrier(3))
             {
                 ThreadUtilities.RunSimultaneously(3, n => { using (timers.TimedSection("parallel")) { barrier.SignalAndWait(); } });
             }
             var data = timers.GetTimerData(reset: true).ToDictionary(t => t.Name);
             Assert.InRange(data["paused"].TotalMs, 55, 440);
-            Assert.Equal(1, data["paused"].Count);
+            Assert.Equal(3, data["paused"].Count);
+            Assert.Equal(2, data["paused"].MaxInParallel);
             Assert.Equal(3, data["parallel"].MaxInParallel);
             Assert.Empty(timers.GetTimerData());
         }

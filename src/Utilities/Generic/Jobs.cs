@@ -101,6 +101,9 @@ namespace Lorsalia.Utilities.Generic
       // The local machine is addressed through IntPtr.Zero, so no server is opened for it.
       if (NetworkUtilities2.IsLocalHost(serverName)) return IntPtr.Zero;
       var hServer = NativeMethods.WTSOpenServer(serverName);
+      // A zero handle would address the local server instead of the one asked for.
+      if (hServer == IntPtr.Zero)
+        throw new ApplicationException("Unable to open RDP server " + serverName + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
       var ppSessionInfo = IntPtr.Zero;
       // The enumeration below serves as a probe. Its result is freed at once, and only a failure
       // matters: it raises an ApplicationException that names the server and the Win32 error text.
@@ -112,6 +115,7 @@ namespace Lorsalia.Utilities.Generic
       if (NativeMethods.WTSEnumerateSessions(hServer, 0, 1, ref ppSessionInfo, ref count) == 0)
       {
         var err = new Win32Exception(Marshal.GetLastWin32Error()).Message;
+        NativeMethods.WTSCloseServer(hServer);
         throw new ApplicationException("Unable to Enumerate RDP Sessions.  Perhaps not local admin on " + serverName + ": " + err);
       }
       NativeMethods.WTSFreeMemory(ppSessionInfo);

@@ -67,7 +67,7 @@ namespace Lorsalia.Utilities.Generic
         {
           foreach (var a2 in ips2)
           {
-            if (a1.Equals(a2))
+            if (a1.EqualsSansScope(a2))
             {
               Debugging.DebugMessage("NotImplementedException(EqualsSansScope)");
               return true;

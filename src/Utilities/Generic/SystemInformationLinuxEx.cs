@@ -362,7 +362,7 @@ namespace Lorsalia.Utilities.Generic
 					if (match.Success)
 					{
 						NumberOfProcessors = uint.Parse(match.Groups[1].Value);
-						NumberOfLogicalProcessors = uint.Parse(match.Groups[1].Value);
+						NumberOfLogicalProcessors = (uint)Regex.Matches(fileText2, @"^processor\s+:", RegexOptions.Multiline).Count;
 					}
 					else
 					{
@@ -449,8 +449,8 @@ namespace Lorsalia.Utilities.Generic
 				int difference2 = int.Parse(wave1) - int.Parse(wave);
 				double difference1 = double.Parse(time1, CultureInfo.InvariantCulture) - double.Parse(time, CultureInfo.InvariantCulture);
 				double differnce3 = (difference2 / difference1) / 10;
-				//Takes the percentage and then changes the value.
-				DiskAvailableTimePercent = (int)Math.Round(differnce3);
+				//Takes the busy percentage and stores the rest as available.
+				DiskAvailableTimePercent = 100 - (int)Math.Round(differnce3);
 			}
 			catch (Exception)
 			{

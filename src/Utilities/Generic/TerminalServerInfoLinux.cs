@@ -164,6 +164,10 @@ namespace Lorsalia.Utilities.Generic
         public static int GetSessionCount()
         {
             Process[] pname = Process.GetProcessesByName("X11rdp");
+            foreach (Process p in pname)
+            {
+                p.Dispose();
+            }
             return pname.Length;
         }
 
@@ -184,8 +188,8 @@ namespace Lorsalia.Utilities.Generic
         #region Store And manage User sessoins
 
         /// <summary>
-        /// Per-user counters keyed by session id. StoreSession creates the entries, and they
-        /// outlive RemoveSession, which clears only m_SessionsCache.
+        /// Per-user counters keyed by session id. StoreSession creates the entries, and RemoveSession
+        /// drops them with the session details.
         /// </summary>
         Dictionary<int, SessionInfoPerUser> m_UsersCache = new Dictionary<int, SessionInfoPerUser>();
         /// <summary>
@@ -232,13 +236,14 @@ namespace Lorsalia.Utilities.Generic
         }
 
         /// <summary>
-        /// Drops only the session details and leaves the counter in m_UsersCache. Afterwards
-        /// GetSession returns null for this id, while OnNotify still recognises it.
+        /// Drops the session details and its counter, so a later session with the same id starts
+        /// afresh. Afterwards GetSession returns null for this id.
         /// </summary>
         internal void RemoveSession(int sessionId)
         {
             LogMessage(TerminalServerDebug, LogLevels.Always, $"RemoveSession for {sessionId}");
             m_SessionsCache.Remove(sessionId);
+            m_UsersCache.Remove(sessionId);
         }
 
 

@@ -183,8 +183,8 @@ namespace Lorsalia.Utilities.Generic
         public TerminalServerInfoWindows() : this(serverName: null) { }
 
         /// <summary>
-        /// If OpenServer returns a zero handle, Server becomes null and the local DNS host name is
-        /// kept as the configured name. The zero handle then stays in use, and the WTS API treats a
+        /// OpenServer returns a zero handle for the local host only: Server becomes null and the
+        /// local DNS host name is kept as the configured name. The zero handle then stays in use, and the WTS API treats a
         /// zero handle as the local server.
         /// </summary>
         public TerminalServerInfoWindows(string serverName)
@@ -354,7 +354,7 @@ namespace Lorsalia.Utilities.Generic
             {
                 arguments += string.Format(" /server:{0}", this.m_ServerName);
             }
-            Process resetProcess = new Process();
+            using Process resetProcess = new Process();
             try
             {
                 resetProcess.StartInfo.FileName = RESET_EXE_PATH;
@@ -571,8 +571,8 @@ namespace Lorsalia.Utilities.Generic
         }
 
         /// <summary>
-        /// An explicit Dispose stops the notifier and ignores any failure while doing so. The
-        /// finalizer path only marks the instance disposed.
+        /// An explicit Dispose stops the notifier, ignoring any failure while doing so, and closes
+        /// the server handle. The finalizer path only marks the instance disposed.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -591,6 +591,8 @@ namespace Lorsalia.Utilities.Generic
                     {
                         // Ignore
                     }
+                    WtsUtils.CloseServer(m_serverHandle);
+                    m_serverHandle = IntPtr.Zero;
                 }
                 m_Disposed = true;
             }

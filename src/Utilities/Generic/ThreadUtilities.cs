@@ -134,6 +134,10 @@ namespace Lorsalia.Utilities.Generic
             {
                 newThread.Name = name;
             }
+            if (apartmentState.HasValue)
+            {
+                newThread.SetApartmentState(apartmentState.Value);
+            }
             if (startThread)
             {
                 newThread.Start();

@@ -219,11 +219,12 @@ namespace Lorsalia.Utilities.Generic
       return sm_ElapsedTime.ElapsedTicks;
     }
     /// <summary>
-    /// Only reads the clock; unlike Start, it changes neither the call count nor the parallel
-    /// count.
+    /// Unlike Start, it does not count a call; it only counts the section as running again, as
+    /// Pause's Stop counted it as ended.
     /// </summary>
     public long Resume()
     {
+      Interlocked.Increment(ref m_NumberInParallel);
       return sm_ElapsedTime.ElapsedTicks;
     }
     public void Stop(long returnValueFromStart)

@@ -184,8 +184,8 @@ namespace Lorsalia.Utilities.Generic
 
         /// <summary>
         /// OpenServer returns a zero handle for the local host only: Server becomes null and the
-        /// local DNS host name is kept as the configured name. The zero handle then stays in use, and the WTS API treats a
-        /// zero handle as the local server.
+        /// local DNS host name is kept as the configured name. The zero handle then stays in use,
+        /// and the WTS API treats a zero handle as the local server.
         /// </summary>
         public TerminalServerInfoWindows(string serverName)
         {

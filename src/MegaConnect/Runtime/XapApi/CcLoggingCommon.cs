@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Lorsalia.Utilities.Generic;
 using SerializableAttribute = System.SerializableAttribute;
-using CppJsonQt = Lorsalia.Utilities.Generic.CppJsonQt;
 
 namespace Lorsalia.MegaConnect.Runtime.XapApi
 {

@@ -7,5 +7,5 @@ using System.Linq;
 namespace Lorsalia.Utilities.Generic 
 {
     [AttributeUsage(AttributeTargets.All)]
-    public class CppJsonQt : Attribute { }
+    public class CppJsonQtAttribute : Attribute { }
 }

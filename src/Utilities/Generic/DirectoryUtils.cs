@@ -66,7 +66,7 @@ namespace Lorsalia.Utilities.Generic
     }
 
     public static GetFilesAndDirectoriesContinuation GetFilesAndDirectories(
-      string directory, Func_Net2<string, WIN32_FIND_DATA, GetFilesAndDirectoriesContinuation> handler,
+      string directory, Func<string, WIN32_FIND_DATA, GetFilesAndDirectoriesContinuation> handler,
       GetFilesAndDirectoriesOptions opts)
     {
       // A missing folder fails the assertion before any native call, and the full path makes every
@@ -76,7 +76,7 @@ namespace Lorsalia.Utilities.Generic
           handler, opts);
     }
 
-    public static void GetFilesAndDirectories(string directory, Func_Net2<string, GetFilesAndDirectoriesContinuation> fileHandler, Func_Net2<string, GetFilesAndDirectoriesContinuation> directoryHandler,
+    public static void GetFilesAndDirectories(string directory, Func<string, GetFilesAndDirectoriesContinuation> fileHandler, Func<string, GetFilesAndDirectoriesContinuation> directoryHandler,
       GetFilesAndDirectoriesOptions opts)
     {
       // Entries without the Directory attribute go to fileHandler and all others go to
@@ -88,7 +88,7 @@ namespace Lorsalia.Utilities.Generic
     }
 
     private static GetFilesAndDirectoriesContinuation DoGetFilesAndDirectories(
-      string directory, Func_Net2<string, WIN32_FIND_DATA, GetFilesAndDirectoriesContinuation> handler,
+      string directory, Func<string, WIN32_FIND_DATA, GetFilesAndDirectoriesContinuation> handler,
       GetFilesAndDirectoriesOptions opts)
     {
       WIN32_FIND_DATA info;

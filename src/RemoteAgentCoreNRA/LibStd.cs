@@ -7,17 +7,17 @@ namespace RemoteAgentCoreNRA
     {
         private const string LibName = "c";
 
-        [DllImport("c", CallingConvention = CallingConvention.Cdecl, EntryPoint="sigaction")]
+        [DllImport(LibName, CallingConvention = CallingConvention.Cdecl, EntryPoint="sigaction")]
         internal static extern int SigAction(
             int sig,
             IntPtr act,
             IntPtr oldact);
 
-        [DllImport("c", CallingConvention = CallingConvention.Cdecl, EntryPoint="sigemptyset")]
+        [DllImport(LibName, CallingConvention = CallingConvention.Cdecl, EntryPoint="sigemptyset")]
         internal static extern int SigEmptySet(
             IntPtr mask);
 
-        [DllImport("c", CallingConvention = CallingConvention.Cdecl, EntryPoint="sigaddset")]
+        [DllImport(LibName, CallingConvention = CallingConvention.Cdecl, EntryPoint="sigaddset")]
         internal static extern int SigAddSet(
             IntPtr mask,
             int sig);

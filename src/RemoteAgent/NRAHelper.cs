@@ -73,7 +73,7 @@ namespace Lorsalia.RemoteAgent
             DebuggingNoTranslate.OutputDebugString(DebugMode, fmt, args);
         }
 
-        static protected void DebugMessage1(string fmt, params object[] args)
+        static protected void DebugMessage(string fmt, params object[] args)
         {
             DebuggingNoTranslate.OutputDebugString(fmt, args);
         }

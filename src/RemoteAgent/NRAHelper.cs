@@ -25,7 +25,7 @@ namespace Lorsalia.RemoteAgent
     {
         public int Compare(ResourceCheckResult x, ResourceCheckResult y)
         {
-            int comp = (x.ResourceDefinitionId).CompareTo(y.ResourceDefinitionId);
+            int comp = x.ResourceDefinitionId.CompareTo(y.ResourceDefinitionId);
             if (comp == 0)
             {
                 comp = x.IsRemoteDesktop == y.IsRemoteDesktop ? 0 : x.IsRemoteDesktop ? -1 : 1;

@@ -19,8 +19,8 @@ namespace Lorsalia.Utilities.Generic
   {
     #region Static
 
-    static string s_localHostName = System.Net.Dns.GetHostName();
-    static IPAddress[] s_LocalHostIpAddresses = System.Net.Dns.GetHostAddresses(s_localHostName);
+    static string s_localHostName = Dns.GetHostName();
+    static IPAddress[] s_LocalHostIpAddresses = Dns.GetHostAddresses(s_localHostName);
     public const string LOCALHOST = "localhost";
 
     /// <summary>
@@ -57,8 +57,8 @@ namespace Lorsalia.Utilities.Generic
         if (string.Equals(ipAddressOrHostname1, ipAddressOrHostname2, StringComparison.CurrentCultureIgnoreCase))
           return true;
         if (ipAddressOrHostname1 == null || ipAddressOrHostname2 == null) return false;
-        var ips1 = NetworkUtilities2.GetIpAddresses(ipAddressOrHostname1);
-        var ips2 = NetworkUtilities2.GetIpAddresses(ipAddressOrHostname2);
+        var ips1 = GetIpAddresses(ipAddressOrHostname1);
+        var ips2 = GetIpAddresses(ipAddressOrHostname2);
         // A name that resolves to nothing cannot match a different name, even another unresolvable
         // one.
         if (ips1.Length == 0 || ips2.Length == 0)

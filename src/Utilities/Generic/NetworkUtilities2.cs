@@ -27,24 +27,24 @@ namespace Lorsalia.Utilities.Generic
     /// The checks run from cheapest to most costly: the loopback pattern, the word localhost and
     /// the machine's own name. A DNS comparison through IsSameHost follows only when useDns is set.
     /// </summary>
-    public static bool IsLocalHost(string ipAddressOrHostname1, bool useDns = true)
+    public static bool IsLocalHost(string ipAddressOrHostname, bool useDns = true)
     {
       using (Timed.Block())
       {
         // Using Regex since 127.*.*.* is a legitimate Local IP Address
-        if (Regex.IsMatch(ipAddressOrHostname1, @"^127[.]\d{1,3}[.]\d{1,3}[.]\d{1,3}$"))
+        if (Regex.IsMatch(ipAddressOrHostname, @"^127[.]\d{1,3}[.]\d{1,3}[.]\d{1,3}$"))
           return true;
 
-        if(ipAddressOrHostname1.Equals(LOCALHOST, StringComparison.InvariantCultureIgnoreCase))
+        if(ipAddressOrHostname.Equals(LOCALHOST, StringComparison.InvariantCultureIgnoreCase))
           return true;
 
-        if (ipAddressOrHostname1.Equals(s_localHostName, StringComparison.InvariantCultureIgnoreCase))
+        if (ipAddressOrHostname.Equals(s_localHostName, StringComparison.InvariantCultureIgnoreCase))
           return true;
 
         // GetIpAddresses calls back into this method with useDns false, which stops the calls from
         // looping.
         if (useDns)
-          return IsSameHost(ipAddressOrHostname1, s_localHostName);
+          return IsSameHost(ipAddressOrHostname, s_localHostName);
         return false;
       }
     }

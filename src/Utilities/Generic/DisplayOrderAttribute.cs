@@ -10,7 +10,7 @@ namespace Lorsalia.Utilities.Generic {
     public DisplayOrderAttribute(int order) {
       this.Order = order;
     }
-    public const int HIDE_IF_UNUSED = 0x7fffffff;
+    public const int HIDE_IF_UNUSED = int.MaxValue;
     public int? Order { get; set; }
   }
 }

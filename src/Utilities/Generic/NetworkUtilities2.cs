@@ -19,32 +19,32 @@ namespace Lorsalia.Utilities.Generic
   {
     #region Static
 
-    static string s_localHostName = System.Net.Dns.GetHostName();
-    static IPAddress[] s_LocalHostIpAddresses = System.Net.Dns.GetHostAddresses(s_localHostName);
+    static string s_localHostName = Dns.GetHostName();
+    static IPAddress[] s_LocalHostIpAddresses = Dns.GetHostAddresses(s_localHostName);
     public const string LOCALHOST = "localhost";
 
     /// <summary>
     /// The checks run from cheapest to most costly: the loopback pattern, the word localhost and
     /// the machine's own name. A DNS comparison through IsSameHost follows only when useDns is set.
     /// </summary>
-    public static bool IsLocalHost(string ipAddressOrHostname1, bool useDns = true)
+    public static bool IsLocalHost(string ipAddressOrHostname, bool useDns = true)
     {
       using (Timed.Block())
       {
         // Using Regex since 127.*.*.* is a legitimate Local IP Address
-        if (Regex.IsMatch(ipAddressOrHostname1, @"^127[.]\d{1,3}[.]\d{1,3}[.]\d{1,3}$"))
+        if (Regex.IsMatch(ipAddressOrHostname, @"^127[.]\d{1,3}[.]\d{1,3}[.]\d{1,3}$"))
           return true;
 
-        if(ipAddressOrHostname1.Equals(LOCALHOST, StringComparison.InvariantCultureIgnoreCase))
+        if(ipAddressOrHostname.Equals(LOCALHOST, StringComparison.InvariantCultureIgnoreCase))
           return true;
 
-        if (ipAddressOrHostname1.Equals(s_localHostName, StringComparison.InvariantCultureIgnoreCase))
+        if (ipAddressOrHostname.Equals(s_localHostName, StringComparison.InvariantCultureIgnoreCase))
           return true;
 
         // GetIpAddresses calls back into this method with useDns false, which stops the calls from
         // looping.
         if (useDns)
-          return IsSameHost(ipAddressOrHostname1, s_localHostName);
+          return IsSameHost(ipAddressOrHostname, s_localHostName);
         return false;
       }
     }
@@ -57,8 +57,8 @@ namespace Lorsalia.Utilities.Generic
         if (string.Equals(ipAddressOrHostname1, ipAddressOrHostname2, StringComparison.CurrentCultureIgnoreCase))
           return true;
         if (ipAddressOrHostname1 == null || ipAddressOrHostname2 == null) return false;
-        var ips1 = NetworkUtilities2.GetIpAddresses(ipAddressOrHostname1);
-        var ips2 = NetworkUtilities2.GetIpAddresses(ipAddressOrHostname2);
+        var ips1 = GetIpAddresses(ipAddressOrHostname1);
+        var ips2 = GetIpAddresses(ipAddressOrHostname2);
         // A name that resolves to nothing cannot match a different name, even another unresolvable
         // one.
         if (ips1.Length == 0 || ips2.Length == 0)

@@ -29,7 +29,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 parameterValue2);
         }
 
-        public static string MakeAdminUrl(string address, string actionType, string actionName, string parameterName1 = "",
+        public static string MakeAdminUrl(string address, string actionName, string actionType, string parameterName1 = "",
             string parameterValue1 = "", string parameterName2 = "", string parameterValue2 = "")
         {
             var baseUrl = BaseURL(address);
@@ -38,18 +38,18 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
             if (!string.IsNullOrEmpty(parameterName1) || !string.IsNullOrEmpty(parameterName2))
             {
                 if (!string.IsNullOrEmpty(parameterName1) && !string.IsNullOrEmpty(parameterName2))
-                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}&{5}={6}", baseUrl, actionName, actionType,
+                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}&{5}={6}", baseUrl, actionType, actionName,
                     parameterName1, Uri.EscapeDataString(parameterValue1), parameterName2, Uri.EscapeDataString(parameterValue2));
                 else if (!string.IsNullOrEmpty(parameterName1))
-                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}", baseUrl, actionName, actionType,
+                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}", baseUrl, actionType, actionName,
                         parameterName1, Uri.EscapeDataString(parameterValue1));
                 else
-                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}", baseUrl, actionName, actionType,
+                    result = string.Format("{0}/{1}/{2}?requestVersion=1&{3}={4}", baseUrl, actionType, actionName,
                         parameterName2, Uri.EscapeDataString(parameterValue2));
             }
             else
             {
-                result = string.Format("{0}/{1}/{2}?requestVersion=1", baseUrl, actionName, actionType);
+                result = string.Format("{0}/{1}/{2}?requestVersion=1", baseUrl, actionType, actionName);
             }
 
             return result;

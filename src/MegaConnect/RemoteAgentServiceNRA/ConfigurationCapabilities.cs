@@ -49,11 +49,11 @@ namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
                     var parts = loggingLevel.Split(' ');
                     foreach (var part in parts)
                     {
-                        var parts2 = part.Split(':');
+                        var areaAndPriority = part.Split(':');
                         int priority;
-                        if (parts2.Length > 1 && Int32.TryParse(parts2[1], out priority))
+                        if (areaAndPriority.Length > 1 && Int32.TryParse(areaAndPriority[1], out priority))
                         {
-                            loggingPriorities[parts2[0]] = priority;
+                            loggingPriorities[areaAndPriority[0]] = priority;
                         }
                     }
                 }
@@ -61,7 +61,7 @@ namespace Lorsalia.MegaConnect.RemoteAgentServiceNRA
             }
 
             int logPriority = 0;
-            if ((int)level == 0 || loggingPriorities.TryGetValue(logArea, out logPriority))
+            if (level == LogLevels.Always || loggingPriorities.TryGetValue(logArea, out logPriority))
             {
                 if ((int)level <= logPriority)
                 {

@@ -66,7 +66,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
 
         private static void ParseSessionChangeMessage(SessionChangeNotifier sessionChangeNotifier, string message)
         {
-            MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.LogMessage(MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.XRDPDebug, MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.LogLevels.Always, "XRDP Message: " + message);
+            ConfigurationCapabilities.LogMessage(ConfigurationCapabilities.XRDPDebug, ConfigurationCapabilities.LogLevels.Always, "XRDP Message: " + message);
             // ++ started session: UserName user, Pid 65830, ClientBuild 10138
             // ++ terminated session: UserName user, Pid 65784, ClientBuild 10138
             Match m = Regex.Match(message, "[+][+] (started|disconnected|reconnected|terminated) session: UserName (.*), Pid (\\d+), ClientBuild (\\d+)$", RegexOptions.Multiline);
@@ -110,7 +110,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 DebuggingNoTranslate.AlwaysAssert(false, $"Unexpected state in GetSessionChangeEvent {rdpState}");
             }
 
-            MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.LogMessage(MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.XRDPDebug, MegaConnect.RemoteAgentServiceNRA.ConfigurationCapabilities.LogLevels.Always, $"GetSessionChangeEvent: {evt}");
+            ConfigurationCapabilities.LogMessage(ConfigurationCapabilities.XRDPDebug, ConfigurationCapabilities.LogLevels.Always, $"GetSessionChangeEvent: {evt}");
             return evt;
         }
     }

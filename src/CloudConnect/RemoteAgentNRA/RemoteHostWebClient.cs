@@ -129,8 +129,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return null;
                 }
 
-                var data = response.DATA;
-                return data;
+                return response.DATA;
             }
             catch
             {
@@ -158,8 +157,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return RemoteHostState.None;
                 }
 
-                var data = response.DATA;
-                return data.RemoteHostState;
+                return response.DATA.RemoteHostState;
             }
             catch
             {
@@ -194,8 +192,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     var totalTimeInMs = (long)((Stopwatch.GetTimestamp() - startTime) * 1000.0 / Stopwatch.Frequency);
                     Debugging.DebugMessage(string.Format("ApiLog SetRemoteHostStatus in {0:N0} {1} {2}", totalTimeInMs, remoteHostId, currentStatus));
                 }
-                var response = responseString.DeserializeJson<SetRemoteHostStatusResponse>(MissingMemberHandling.Error);
-                return response;
+                return responseString.DeserializeJson<SetRemoteHostStatusResponse>(MissingMemberHandling.Error);
             }
             catch
             {
@@ -248,8 +245,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return null;
                 }
 
-                var data = response.DATA;
-                return data.UserId;
+                return response.DATA.UserId;
             }
             catch
             {
@@ -280,8 +276,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return null;
                 }
 
-                var data = response.DATA;
-                return data.NewSessionInfo;
+                return response.DATA.NewSessionInfo;
             }
             catch
             {
@@ -310,8 +305,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return null;
                 }
 
-                var data = response.DATA;
-                return data.NewSessionInfo;
+                return response.DATA.NewSessionInfo;
             }
             catch
             {
@@ -342,9 +336,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                 {
                     return null;
                 }
-                var data = response.DATA;
-
-                return data.RemoteSessionId;
+                return response.DATA.RemoteSessionId;
             }
             catch
             {
@@ -373,8 +365,7 @@ namespace Lorsalia.CloudConnect.RemoteAgentNRA
                     return false;
                 }
 
-                var data = response.DATA;
-                return data.SessionKept;
+                return response.DATA.SessionKept;
             }
             catch
             {

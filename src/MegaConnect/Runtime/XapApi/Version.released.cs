@@ -46,9 +46,9 @@ namespace Lorsalia.MegaConnect.Runtime.XapApi
 
         public static int? ParseCcId(string ccId)
         {
-            var regex = System.Text.RegularExpressions.Regex.Match(ccId ?? "", CC_NameRegex);
-            if (regex.Success)
-                return Convert.ToInt32(regex.Groups[1].Value, 16);
+            var match = System.Text.RegularExpressions.Regex.Match(ccId ?? "", CC_NameRegex);
+            if (match.Success)
+                return Convert.ToInt32(match.Groups[1].Value, 16);
             return null;
         }
 

@@ -189,7 +189,7 @@ namespace Lorsalia.Utilities.Generic
 
 						if (unicastIPAddressInformationCollection != null)
 						{
-							var networkAdapters = new List<IPAddresses>();
+							var ipAddresses = new List<IPAddresses>();
 
 							foreach (var ipAddressInfo in unicastIPAddressInformationCollection)
 							{
@@ -198,10 +198,10 @@ namespace Lorsalia.Utilities.Generic
 								newIpAddress.Address = ipAddressInfo.Address;
 								newIpAddress.Subnet = ipAddressInfo.IPv4Mask;
 
-								networkAdapters.Add(newIpAddress);
+								ipAddresses.Add(newIpAddress);
 							}
 
-							newAdapter.NetworkAddress = networkAdapters.ToArray();
+							newAdapter.NetworkAddress = ipAddresses.ToArray();
 						}
 
 						adapters.Add(newAdapter);
@@ -353,27 +353,27 @@ namespace Lorsalia.Utilities.Generic
 					}
 				}
 
-				string fileText2 = FileUtilities.ReadAllTextIfPossible("/proc/cpuinfo", true);
+				string cpuInfo = FileUtilities.ReadAllTextIfPossible("/proc/cpuinfo", true);
 
-				if (fileText2 != null)
+				if (cpuInfo != null)
 				{
-					Match match = Regex.Match(fileText2, @"^cpu cores\s+:\s+(\d+)", RegexOptions.Multiline);
+					Match match = Regex.Match(cpuInfo, @"^cpu cores\s+:\s+(\d+)", RegexOptions.Multiline);
 
 					if (match.Success)
 					{
 						NumberOfProcessors = uint.Parse(match.Groups[1].Value);
-						NumberOfLogicalProcessors = (uint)Regex.Matches(fileText2, @"^processor\s+:", RegexOptions.Multiline).Count;
+						NumberOfLogicalProcessors = (uint)Regex.Matches(cpuInfo, @"^processor\s+:", RegexOptions.Multiline).Count;
 					}
 					else
 					{
 						DebuggingNoTranslate.OutputDebugString("cpu cores not found");
 					}
 
-					List<Processor> Procs = new List<Processor>();
+					List<Processor> processors = new List<Processor>();
 
 					Processor newProcessor = new Processor();
 
-					match = Regex.Match(fileText2, @"^model name\s+:\s+(.*)", RegexOptions.Multiline);
+					match = Regex.Match(cpuInfo, @"^model name\s+:\s+(.*)", RegexOptions.Multiline);
 					if (match.Success)
 					{
 						newProcessor.Name = match.Groups[1].Value;
@@ -383,7 +383,7 @@ namespace Lorsalia.Utilities.Generic
 						DebuggingNoTranslate.OutputDebugString("model name not found");
 					}
 
-					match = Regex.Match(fileText2, @"^vendor_id\s+:\s+(.*)", RegexOptions.Multiline);
+					match = Regex.Match(cpuInfo, @"^vendor_id\s+:\s+(.*)", RegexOptions.Multiline);
 					if (match.Success)
 					{
 						newProcessor.Architecture = match.Groups[1].Value;
@@ -393,7 +393,7 @@ namespace Lorsalia.Utilities.Generic
 						DebuggingNoTranslate.OutputDebugString("vendor_id not found");
 					}
 
-					match = Regex.Match(fileText2, @"^cpu MHz\s+:\s+(\d+)", RegexOptions.Multiline);
+					match = Regex.Match(cpuInfo, @"^cpu MHz\s+:\s+(\d+)", RegexOptions.Multiline);
 					if (match.Success)
 					{
 						newProcessor.Speed = uint.Parse(match.Groups[1].Value);
@@ -405,9 +405,9 @@ namespace Lorsalia.Utilities.Generic
 
 					if (newProcessor.Name != null || newProcessor.Architecture != null || newProcessor.Speed != 0)
 					{
-						Procs.Add(newProcessor);
+						processors.Add(newProcessor);
 
-						Processors = Procs.ToArray();
+						Processors = processors.ToArray();
 					}
 				}
 			}
@@ -442,15 +442,15 @@ namespace Lorsalia.Utilities.Generic
 				string[] parts2 = stat2.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 				string[] uparts1 = uptime1.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 				string[] uparts2 = uptime2.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-				string wave = parts1.ElementAt(9);
-				string wave1 = parts2.ElementAt(9);
+				string ioTicks1 = parts1.ElementAt(9);
+				string ioTicks2 = parts2.ElementAt(9);
 				string time = uparts1[0];
 				string time1 = uparts2[0];
-				int difference2 = int.Parse(wave1) - int.Parse(wave);
-				double difference1 = double.Parse(time1, CultureInfo.InvariantCulture) - double.Parse(time, CultureInfo.InvariantCulture);
-				double differnce3 = (difference2 / difference1) / 10;
+				int busyMilliseconds = int.Parse(ioTicks2) - int.Parse(ioTicks1);
+				double elapsedSeconds = double.Parse(time1, CultureInfo.InvariantCulture) - double.Parse(time, CultureInfo.InvariantCulture);
+				double busyPercent = (busyMilliseconds / elapsedSeconds) / 10;
 				//Takes the busy percentage and stores the rest as available.
-				DiskAvailableTimePercent = 100 - (int)Math.Round(differnce3);
+				DiskAvailableTimePercent = 100 - (int)Math.Round(busyPercent);
 			}
 			catch (Exception)
 			{

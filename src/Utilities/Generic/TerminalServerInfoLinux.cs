@@ -163,12 +163,12 @@ namespace Lorsalia.Utilities.Generic
         /// </summary>
         public static int GetSessionCount()
         {
-            Process[] pname = Process.GetProcessesByName("X11rdp");
-            foreach (Process p in pname)
+            Process[] processes = Process.GetProcessesByName("X11rdp");
+            foreach (Process p in processes)
             {
                 p.Dispose();
             }
-            return pname.Length;
+            return processes.Length;
         }
 
         /// <summary>
@@ -181,8 +181,7 @@ namespace Lorsalia.Utilities.Generic
 
         public Dictionary<int, RdpSessionInfo> GetSessions()
         {
-            Dictionary<int, RdpSessionInfo> res = new Dictionary<int, RdpSessionInfo>();
-            return res;
+            return new Dictionary<int, RdpSessionInfo>();
         }
  
         #region Store And manage User sessoins
@@ -228,8 +227,7 @@ namespace Lorsalia.Utilities.Generic
             // The write-back runs in both branches, so a new entry is added and an existing one
             // keeps its raised counter.
             m_UsersCache[sessionId] = sessionInfoUser;
-            string str;
-            str = string.Format("StoreSession SessionInfoUser: {0} Pid: {1} Counter: {2}", sessionInfoUser.User, sessionInfoUser.Pid, sessionInfoUser.SessionCounter);
+            string str = string.Format("StoreSession SessionInfoUser: {0} Pid: {1} Counter: {2}", sessionInfoUser.User, sessionInfoUser.Pid, sessionInfoUser.SessionCounter);
             LogMessage(TerminalServerDebug, LogLevels.Always, str);
             str = string.Format("StoreSession parameters User:  {0} PID: {1} GridCCID: {2}  ConnectTime: {3}  SessionChangeEvents: {4}", info.User, info.Pid, info.GridCCID, info.ConnectTime, info.SessionChangeEvents);
             LogMessage(TerminalServerDebug, LogLevels.Always, str);

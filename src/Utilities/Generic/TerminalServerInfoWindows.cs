@@ -546,11 +546,10 @@ namespace Lorsalia.Utilities.Generic
         /// <param name="prog"></param>
         public static void RegisterRemoteAppCmd(string prog)
         {
-            string newapi = prog;
             // The program's file name without its extension names the subkey. Example:
             // C:\Apps\tool.exe gives the subkey tool, with Path set to C:\Apps\tool.exe and Name
             // set to tool.
-            string count = Path.GetFileNameWithoutExtension(newapi);
+            string appName = Path.GetFileNameWithoutExtension(prog);
             var subkeyPath = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Terminal Server\TSAppAllowList\Applications";
             using (var key = Registry.LocalMachine.OpenSubKey(subkeyPath, true))
             {
@@ -559,13 +558,13 @@ namespace Lorsalia.Utilities.Generic
                     return;
                 // Passing false makes the delete do nothing when the subkey is missing, so a fresh
                 // program and a re-registered one go through the same steps.
-                key.DeleteSubKeyTree(count, false);//it might have already existed
-                using (var remoteKey = key.CreateSubKey(count))
+                key.DeleteSubKeyTree(appName, false);//it might have already existed
+                using (var remoteKey = key.CreateSubKey(appName))
                 {
                     remoteKey.SetValue("CommandLineSetting", 1, RegistryValueKind.DWord);
-                    remoteKey.SetValue("Path", newapi, RegistryValueKind.String);
+                    remoteKey.SetValue("Path", prog, RegistryValueKind.String);
                     remoteKey.SetValue("ShowInTSWA", 0, RegistryValueKind.DWord);
-                    remoteKey.SetValue("Name", count, RegistryValueKind.String);
+                    remoteKey.SetValue("Name", appName, RegistryValueKind.String);
                 }
             }
         }

@@ -178,7 +178,7 @@ namespace Lorsalia.Utilities.Generic
               PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
       // A zero value adds no entry for built-in users, which leaves only the three full-control
       // entries.
-      if(userRights != (FileSystemRights)0)
+      if(userRights != 0)
       {
           dSecurity.AddAccessRule( new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                   userRights, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,

@@ -97,7 +97,7 @@ namespace Lorsalia.Utilities.Generic
       // A handle of -1 means the call failed. Access denied is swallowed only when
       // IgnoreReadErrors is set, so a protected subfolder in a recursive walk is skipped and the
       // walk goes on; any other error throws Win32Exception.
-      if (hFind.ToInt64() == -1)
+      if (hFind == Handle.INVALID_HANDLE_VALUE)
       {
         int err = Marshal.GetLastWin32Error();
         if (err == NativeMethods.ERROR_ACCESS_DENIED && 

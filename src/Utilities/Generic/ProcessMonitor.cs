@@ -542,8 +542,8 @@ namespace Lorsalia.Utilities.Generic
             // events skip that work.
             if (ProcessMonitor.DebugProcessMonitor)
             {
-                var sidd = new SecurityIdentifier(sid, 0);
-                Debugging.DebugMessage(ProcessMonitor.DebugProcessMonitor, $"ProcessMonitor: user from sid {ProcessName} {ProcessId} {sidd.ToString()} => {User} {ExePath}");
+                var securityIdentifier = new SecurityIdentifier(sid, 0);
+                Debugging.DebugMessage(ProcessMonitor.DebugProcessMonitor, $"ProcessMonitor: user from sid {ProcessName} {ProcessId} {securityIdentifier.ToString()} => {User} {ExePath}");
             }
         }
 

@@ -97,7 +97,7 @@ namespace Lorsalia.Utilities.Generic
       // A handle of -1 means the call failed. Access denied is swallowed only when
       // IgnoreReadErrors is set, so a protected subfolder in a recursive walk is skipped and the
       // walk goes on; any other error throws Win32Exception.
-      if (hFind.ToInt64() == -1)
+      if (hFind == Handle.INVALID_HANDLE_VALUE)
       {
         int err = Marshal.GetLastWin32Error();
         if (err == NativeMethods.ERROR_ACCESS_DENIED && 
@@ -178,7 +178,7 @@ namespace Lorsalia.Utilities.Generic
               PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
       // A zero value adds no entry for built-in users, which leaves only the three full-control
       // entries.
-      if(userRights != (FileSystemRights)0)
+      if(userRights != 0)
       {
           dSecurity.AddAccessRule( new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                   userRights, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
